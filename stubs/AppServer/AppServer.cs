@@ -11,7 +11,7 @@ using System.Threading;
 
 namespace AppServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class KSlAreasService : IKSlAreasWCF
     {
         /// <summary>
