@@ -144,12 +144,18 @@ public class KSlAreasTests : IDisposable
     }
 
     [Fact]
-    public void ProgramPathsAndRmt()
+    public void ProgramPathsAreFound()
     {
         Login();
         object data;
         server.BuscarPathProgramaArreglo(new object[] { "NOM001", "NOM002" }, "", "A", "ana", out data);
         Assert.Equal(new object[] { "/ana/NOM001", "/ana/NOM002" }, data);
+    }
+
+    [Fact]
+    public void RmtIsGenerated()
+    {
+        Login();
         Assert.Equal(3, server.GenerarRMT(new object[] { "2026", "12", "RMT" }));
     }
 
