@@ -55,7 +55,7 @@ public class KSlAreasTests : IDisposable
         return provider;
     }
 
-    private object GetRecords(string provider, int count, ref object param, out int recsOut)
+    private string GetRecords(string provider, int count, ref object param, out int recsOut)
     {
         return Encoding.UTF8.GetString((byte[])server.AS_GetRecords(provider, count, out recsOut, 0, null, ref param, ref owner));
     }

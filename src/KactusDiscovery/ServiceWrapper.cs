@@ -5,7 +5,7 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Creates a session channel of contract T to the application server at
-    /// net.tcp://valueA:valueB/(T's name). The channel opens on its first call.
+    /// net.tcp://valueA:valueB/(T's name).
     /// </summary>
     public class ServiceWrapper<T>
     {

@@ -33,8 +33,8 @@ namespace AppServer
         public static void Main(string[] args)
         {
             string port = args.Length > 0 ? args[0] : "8090";
-            Host(port);
-            Console.WriteLine("AppServer listening on net.tcp://localhost:" + port + "/IKSlAreasWCF");
+            ServiceHost host = Host(port);
+            Console.WriteLine("AppServer listening on " + host.Description.Endpoints[0].Address);
             Thread.Sleep(Timeout.Infinite);
         }
 
