@@ -9,8 +9,9 @@ namespace KSlAreasBD
     /// <summary>
     /// COM-facing proxy over a session-based WCF channel. Most calls map FaultException to a
     /// COMException carrying the service message. For some, a dropped connection or timeout
-    /// triggers a reconnect, a replayed login and one retry of the call; for the rest it surfaces
-    /// as a COMException with the fixed inactivity message.
+    /// triggers a reconnect, a replayed login and one retry of the call; writes are not retried
+    /// after the reconnect. For the rest it surfaces as a COMException with the fixed inactivity
+    /// message.
     /// </summary>
     [ComVisible(true)]
     [ClassInterface(ClassInterfaceType.AutoDual)]
@@ -47,23 +48,20 @@ namespace KSlAreasBD
         }
 
         /// <summary>
-        /// Rebuilds the channel and replays the last login. The old channel is replaced without
-        /// being closed or aborted. A failed login throws, so the caller's retry never runs. A
-        /// second connection failure during the replayed login does not throw, because ProgramLogin
-        /// returns 0 in that case, and the retry then goes ahead on the new channel.
+        /// Rebuilds the channel and replays the last login. A failed login, or a second connection
+        /// failure during the replayed login, throws, so the caller's retry never runs.
         /// </summary>
         private void InicializaServer()
         {          
             Set_Appserver(g_valueA, g_valueB);
                       
-            // Only a result of 1 is treated as failure here; any other value lets the retry go
-            // ahead.
-            if(ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // A refused login returns 1; a lost connection returns 0 with 0 as the data out.
+            if(ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             throw new COMException(g_Txterror);
         }
 
         /// <summary>
-        /// Overwrites the channel on every call, and the previous channel is not disposed.
+        /// Replaces the channel on every call, and the previous channel is aborted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -71,6 +69,8 @@ namespace KSlAreasBD
             g_valueB = valueB;
 
             KactusDiscovery.ServiceWrapper<ServiceReference.IKSlAreasWCF> e = new KactusDiscovery.ServiceWrapper<ServiceReference.IKSlAreasWCF>(valueA, valueB);
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = e.Channel;
         }
 
@@ -89,20 +89,17 @@ namespace KSlAreasBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException e)
             {
-                // The retry sits inside the catch block, so a second failure propagates as a raw
-                // WCF exception rather than a COMException. The update is resent even if the first
-                // attempt reached the server.
+                // The update may already have reached the server, so it is not sent again: the
+                // session is rebuilt and the caller gets the inactivity message.
                 InicializaServer();
-                data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (data == null) ? DBNull.Value : data;
+                throw new COMException(e.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (data == null) ? DBNull.Value : data;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -310,7 +307,7 @@ namespace KSlAreasBD
             catch (CommunicationException e)
             {
                 // Connection failures and timeouts are returned as 0 with the error text instead
-                // of throwing. InicializaServer does not treat this as a failure.
+                // of throwing; InicializaServer knows them by the data out of 0.
                 p_data_out = 0;
                 p_txtError = e.Message;
                 return 0;
@@ -503,27 +500,17 @@ namespace KSlAreasBD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException e)
             {
+                // The statement may already have run on the server, so it is not sent again: the
+                // session is rebuilt and the caller gets the inactivity message.
                 InicializaServer();
-                // The retry repeats the whole call, so the SQL may run twice if the first attempt
-                // reached the server before the connection dropped.
-                d = (object[])pDataIN;
-
-                object[] outDatos;
-                int result = com.EjecutarSQL(d, out outDatos, out pStError);
-                pDataOUT = (object)outDatos;
-                return result;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                d = (object[])pDataIN;
-
-                object[] outDatos;
-                int result = com.EjecutarSQL(d, out outDatos, out pStError);
-                pDataOUT = (object)outDatos;
-                return result;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -55,6 +55,29 @@ public class KSlAreasTests : IDisposable
         return provider;
     }
 
+    /// <summary>
+    /// Aborts the session once while the server runs the given operation, so the connection drops
+    /// after the server has done the work.
+    /// </summary>
+    private class DropDuring : StringWriter
+    {
+        private readonly string operation;
+        private bool dropped;
+
+        public DropDuring(string operation)
+        {
+            this.operation = operation;
+        }
+
+        public override void WriteLine(string value)
+        {
+            base.WriteLine(value);
+            if (dropped || !value.StartsWith(operation + "(")) return;
+            dropped = true;
+            OperationContext.Current.Channel.Abort();
+        }
+    }
+
     private string GetRecords(string provider, int count, ref object param, out int recsOut)
     {
         return Encoding.UTF8.GetString((byte[])server.AS_GetRecords(provider, count, out recsOut, 0, null, ref param, ref owner));
@@ -191,12 +214,33 @@ public class KSlAreasTests : IDisposable
         object param = 5;
         int recsOut;
         Assert.Equal("1;Bogota", GetRecords(provider, -1, ref param, out recsOut));
+    }
 
-        RestartHost();
-        object data;
-        string error;
-        Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error));
-        Assert.Equal(new object[] { "SELECT", "1" }, data);
+    [Fact]
+    public void WritesAreNotSentAgainAfterTheServerDidThem()
+    {
+        Login();
+        TextWriter console = Console.Out;
+        try
+        {
+            DropDuring output = new DropDuring("AS_ApplyUpdates");
+            Console.SetOut(output);
+            int errors;
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => server.AS_ApplyUpdates("Once" + port, Encoding.UTF8.GetBytes("1;Bogota"), 0, out errors, ref owner)).Message);
+            Assert.Equal(1, server.AS_GetParams("Once" + port, ref owner));
+
+            output = new DropDuring("EjecutarSQL");
+            Console.SetOut(output);
+            object data;
+            string error;
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "DELETE FROM areas" }, out data, out error)).Message);
+            Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error));
+            Assert.Equal(2, output.ToString().Split(new[] { "EjecutarSQL(" }, StringSplitOptions.None).Length - 1);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
     }
 
     [Fact]
