@@ -14,7 +14,7 @@ namespace KSlAreasBD
         /// <summary>
         /// Must be called first, because it creates the channel every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         /// <summary>
         /// A return value of 1 means failure, with the reason in p_txtError; 0 is also returned for
         /// connection errors.

@@ -39,8 +39,8 @@ namespace KSlAreasBD
         /// Kept so InicializaServer can rebuild the channel with the same arguments last passed to
         /// Set_Appserver.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KSlAreas()
         {
@@ -53,7 +53,7 @@ namespace KSlAreasBD
         /// </summary>
         private void InicializaServer()
         {          
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
                       
             // A refused login returns 1; a lost connection returns 0 with 0 as the data out.
             if(ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
@@ -63,15 +63,15 @@ namespace KSlAreasBD
         /// <summary>
         /// Replaces the channel on every call, and the previous channel is aborted.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            KactusDiscovery.ServiceWrapper<ServiceReference.IKSlAreasWCF> e = new KactusDiscovery.ServiceWrapper<ServiceReference.IKSlAreasWCF>(valueA, valueB);
+            KactusDiscovery.ServiceWrapper<ServiceReference.IKSlAreasWCF> wrapper = new KactusDiscovery.ServiceWrapper<ServiceReference.IKSlAreasWCF>(host, port);
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = e.Channel;
+            com = wrapper.Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
