@@ -76,11 +76,9 @@ namespace KSlAreasBD
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object data;
-
             try
             {
-                data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // COM callers get DBNull instead of a null reference, so Variant-based code sees a
                 // null variant rather than an empty object.
                 return (data == null) ? DBNull.Value : data;
@@ -115,9 +113,8 @@ namespace KSlAreasBD
             // one-element array { "" }.
             Params = (Params is DBNull) ? "" : Params;
 
-            // The service expects object[]; a single value is wrapped, e.g. 5 becomes { 5 }. The
-            // DBNull check is redundant after the line above.
-            object[] p = (Params is object[] && !(Params is DBNull)) ? (object[])Params : new object[] { Params };
+            // The service expects object[]; a single value is wrapped, e.g. 5 becomes { 5 }.
+            object[] p = (Params is object[]) ? (object[])Params : new object[] { Params };
 
             object result;
             try
@@ -297,7 +294,7 @@ namespace KSlAreasBD
 
                 object[] pDataOUT;
                 int result = com.ProgramLogin(d, out pDataOUT, out p_txtError);
-                p_data_out = (object)pDataOUT;
+                p_data_out = pDataOUT;
                 return result;
             }
             catch (FaultException e)
@@ -334,7 +331,7 @@ namespace KSlAreasBD
             {
                 object[] outDatos;
                 int result = com.Generic(d, out outDatos);
-                pDataOUT = (object)outDatos;
+                pDataOUT = outDatos;
                 return result;
             }
             catch (FaultException e)
@@ -415,7 +412,7 @@ namespace KSlAreasBD
 
                 object[] outDatos;
                 com.BuscarPathProgramaArreglo(d, pStParams, pStTipUsua, pStCodUsua, out outDatos);
-                pDataOUT = (object)outDatos;
+                pDataOUT = outDatos;
             }
             catch (FaultException e)
             {
@@ -440,8 +437,7 @@ namespace KSlAreasBD
             {
                 object[] d = (object[])pDataIN;
 
-                int result = com.GenerarRMT(d);
-                return result;
+                return com.GenerarRMT(d);
             }
             catch (FaultException e)
             {
@@ -486,14 +482,13 @@ namespace KSlAreasBD
         }
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] d;
             try
             {
-                d = (object[])pDataIN;
+                object[] d = (object[])pDataIN;
 
                 object[] outDatos;
                 int result = com.EjecutarSQL(d, out outDatos, out pStError);
-                pDataOUT = (object)outDatos;
+                pDataOUT = outDatos;
                 return result;
             }
             catch (FaultException e)
